@@ -47,6 +47,14 @@ namespace KSlElegiBD.Tests
             return elegi;
         }
 
+        /// <summary>
+        /// Row pIndice of the rows that EjecutarSQL returns.
+        /// </summary>
+        public static object[] Fila(object pFilas, int pIndice)
+        {
+            return (object[])((object[])pFilas)[pIndice];
+        }
+
         public static DataTable Tabla(object pPaquete)
         {
             DataTable tabla = new DataTable();

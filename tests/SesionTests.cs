@@ -35,7 +35,7 @@ namespace KSlElegiBD.Tests
             object filas;
             string error;
             Assert.Equal(0, elegi.EjecutarSQL(new object[] { "SELECT ?", 7 }, out filas, out error));
-            Assert.Equal(7L, ((object[])((object[])filas)[0])[0]);
+            Assert.Equal(7L, Servidor.Fila(filas, 0)[0]);
 
             g_servidor.Reiniciar();
             int recs;

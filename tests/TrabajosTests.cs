@@ -20,11 +20,6 @@ namespace KSlElegiBD.Tests
             g_servidor = pServidor;
         }
 
-        static object[] Fila(object pFilas, int pIndice)
-        {
-            return (object[])((object[])pFilas)[pIndice];
-        }
-
         [Fact]
         public void ProgramLogin_devuelve_la_fila_del_usuario()
         {
@@ -43,8 +38,8 @@ namespace KSlElegiBD.Tests
             string error;
             Assert.Equal(0, g_servidor.Conectar().EjecutarSQL(new object[] { "SELECT nombre FROM clientes WHERE codigo BETWEEN ? AND 3 ORDER BY codigo", 2 }, out filas, out error));
             Assert.Equal(2, ((object[])filas).Length);
-            Assert.Equal("Luis", Fila(filas, 0)[0]);
-            Assert.Equal("Marta", Fila(filas, 1)[0]);
+            Assert.Equal("Luis", Servidor.Fila(filas, 0)[0]);
+            Assert.Equal("Marta", Servidor.Fila(filas, 1)[0]);
         }
 
         [Fact]
@@ -62,7 +57,7 @@ namespace KSlElegiBD.Tests
             object filas;
             string error;
             elegi.EjecutarSQL(new object[] { "SELECT usuario, empresa FROM salidas WHERE programa = ?", "INV" }, out filas, out error);
-            Assert.Equal(new object[] { "admin", "02" }, Fila(filas, 0));
+            Assert.Equal(new object[] { "admin", "02" }, Servidor.Fila(filas, 0));
         }
 
         [Fact]
@@ -81,7 +76,7 @@ namespace KSlElegiBD.Tests
             object filas;
             string error;
             elegi.EjecutarSQL(new object[] { "SELECT datos FROM rmt WHERE numero = ?", numero }, out filas, out error);
-            Assert.Equal("R1|5", Fila(filas, 0)[0]);
+            Assert.Equal("R1|5", Servidor.Fila(filas, 0)[0]);
         }
 
         [Fact]

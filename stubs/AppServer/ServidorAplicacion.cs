@@ -112,14 +112,17 @@ namespace AppServer
             }
         }
 
-        static string Tabla(string pStProvider)
+        /// <summary>
+        /// A table or column name quoted for SQL.
+        /// </summary>
+        static string Identificador(string pStNombre)
         {
-            return "\"" + pStProvider.Replace("\"", "\"\"") + "\"";
+            return "\"" + pStNombre.Replace("\"", "\"\"") + "\"";
         }
 
         static DataColumnCollection Columnas(string pStProvider)
         {
-            return Leer("SELECT * FROM " + Tabla(pStProvider) + " LIMIT 0", new object[0]).Columns;
+            return Leer("SELECT * FROM " + Identificador(pStProvider) + " LIMIT 0", new object[0]).Columns;
         }
 
         void Sesion()
@@ -230,7 +233,7 @@ namespace AppServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             Sesion();
-            string sql = CommandText == "" ? "SELECT * FROM " + Tabla(ProviderName) : CommandText;
+            string sql = CommandText == "" ? "SELECT * FROM " + Identificador(ProviderName) : CommandText;
             object[] valores = CommandText == "" ? new object[0] : Params;
             DataTable filas = Leer("SELECT * FROM (" + sql + ") LIMIT ?", valores.Concat(new object[] { Count < 0 ? -1 : Count }));
             RecsOut = filas.Rows.Count;
@@ -247,7 +250,7 @@ namespace AppServer
         {
             Sesion();
             string marcas = string.Join(", ", Data.Select(d => "?"));
-            return Paquete(Leer("SELECT * FROM " + Tabla(ProviderName) + " WHERE \"" + Columnas(ProviderName)[0].ColumnName + "\" IN (" + marcas + ")", Data));
+            return Paquete(Leer("SELECT * FROM " + Identificador(ProviderName) + " WHERE " + Identificador(Columnas(ProviderName)[0].ColumnName) + " IN (" + marcas + ")", Data));
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -255,14 +258,14 @@ namespace AppServer
             Sesion();
             DataTable delta = new DataTable();
             delta.ReadXml(new MemoryStream((byte[])Delta));
-            string columnas = string.Join(", ", delta.Columns.Cast<DataColumn>().Select(c => "\"" + c.ColumnName + "\""));
+            string columnas = string.Join(", ", delta.Columns.Cast<DataColumn>().Select(c => Identificador(c.ColumnName)));
             string marcas = string.Join(", ", delta.Columns.Cast<DataColumn>().Select(c => "?"));
             List<string> errores = new List<string>();
             foreach (DataRow fila in delta.Rows)
             {
                 try
                 {
-                    Ejecutar("INSERT INTO " + Tabla(ProviderName) + " (" + columnas + ") VALUES (" + marcas + ")", fila.ItemArray);
+                    Ejecutar("INSERT INTO " + Identificador(ProviderName) + " (" + columnas + ") VALUES (" + marcas + ")", fila.ItemArray);
                 }
                 catch (SqliteException ex)
                 {

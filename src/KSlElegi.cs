@@ -48,7 +48,7 @@ namespace KSlElegiBD
         /// <summary>
         /// Rebuilds the channel from the endpoint values saved by Set_Appserver and repeats the
         /// last login with the saved g_data_in. A login that returns 1 becomes a COMException
-        /// carrying the server's error text, so the retry in the caller never runs.
+        /// carrying its error text, so the retry in the caller never runs.
         /// </summary>
         private void InicializaServer()
         {
@@ -62,9 +62,10 @@ namespace KSlElegiBD
         #region Delphi
 
         /// <summary>
-        /// Retries once after re-login on a lost connection or timeout; a second failure inside the
-        /// catch escapes unwrapped. A null result becomes DBNull.Value so the COM caller receives a
-        /// Variant null.
+        /// Retries once after re-login on a lost connection; a second failure inside the catch
+        /// escapes unwrapped. A timeout logs in again but is not retried, since the server may
+        /// already have applied the delta. A null result becomes DBNull.Value so the COM caller
+        /// receives a Variant null.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -94,15 +95,10 @@ namespace KSlElegiBD
                 }
                 return r;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 InicializaServer();
-                r = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (r == null)
-                {
-                    return DBNull.Value;
-                }
-                return r;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -320,7 +316,7 @@ namespace KSlElegiBD
 
         /// <summary>
         /// Stores the input before the call so InicializaServer can repeat this login. A lost
-        /// connection or timeout returns 0 with the error in p_txtError instead of throwing, and
+        /// connection or timeout returns 1 with the error in p_txtError instead of throwing, and
         /// p_data_out then holds 0 rather than an array.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
@@ -342,13 +338,13 @@ namespace KSlElegiBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -531,9 +527,10 @@ namespace KSlElegiBD
         }
 
         /// <summary>
-        /// Retries once after re-login on a lost connection or timeout, resending the original
-        /// pDataIN; arr cannot be reused because the first call's out parameter may already have
-        /// replaced it.
+        /// Retries once after re-login on a lost connection, resending the original pDataIN; arr
+        /// cannot be reused because the first call's out parameter may already have replaced it.
+        /// A timeout logs in again but is not retried, since the server may already have run the
+        /// statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -564,14 +561,11 @@ namespace KSlElegiBD
                 return soluprinc;
                 #endregion
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
                 #region agregarlogica conexion
                 InicializaServer();
-                rece = (object[])pDataIN;
-                solurece = com.EjecutarSQL(rece, out rece, out pStError);
-                pDataOUT = rece;
-                return solurece;
+                throw new COMException(ex.GetType().FullName + Message);
                 #endregion
             }
             catch (Exception ex)

@@ -62,6 +62,20 @@ namespace KSlElegiBD.Tests
             return tabla;
         }
 
+        /// <summary>
+        /// A delta of the provider clientes that inserts one row.
+        /// </summary>
+        public static byte[] Delta(long pCodigo, string pStNombre)
+        {
+            DataTable delta = new DataTable("clientes");
+            delta.Columns.Add("codigo", typeof(long));
+            delta.Columns.Add("nombre", typeof(string));
+            delta.Rows.Add(pCodigo, pStNombre);
+            MemoryStream ms = new MemoryStream();
+            delta.WriteXml(ms, XmlWriteMode.WriteSchema);
+            return ms.ToArray();
+        }
+
         public void Dispose()
         {
             g_host.Close();

@@ -28,21 +28,37 @@ namespace KSlElegiBD.Tests
         }
 
         [Fact]
-        public void Sesion_perdida_EjecutarSQL_y_AS_GetRecords_entran_de_nuevo_y_repiten()
+        public void Sesion_perdida_AS_GetRecords_entra_de_nuevo_y_repite()
         {
             KSlElegi elegi = g_servidor.Conectar();
-            g_servidor.Reiniciar();
-            object filas;
-            string error;
-            Assert.Equal(0, elegi.EjecutarSQL(new object[] { "SELECT ?", 7 }, out filas, out error));
-            Assert.Equal(7L, Servidor.Fila(filas, 0)[0]);
-
             g_servidor.Reiniciar();
             int recs;
             object parametros = DBNull.Value;
             object owner = null;
             Servidor.Tabla(((IAppServer)elegi).AS_GetRecords("clientes", 1, out recs, 0, "", ref parametros, ref owner));
             Assert.Equal(1, recs);
+        }
+
+        /// <summary>
+        /// Under Mono the first call on a lost session ends in a TimeoutException.
+        /// </summary>
+        [Fact]
+        public void Tiempo_agotado_en_EjecutarSQL_y_AS_ApplyUpdates_entra_de_nuevo_sin_repetir()
+        {
+            KSlElegi elegi = g_servidor.Conectar();
+            g_servidor.Reiniciar();
+            object filas;
+            string error;
+            Assert.Contains(INACTIVIDAD, Assert.Throws<COMException>(() => elegi.EjecutarSQL(new object[] { "INSERT INTO rmt (datos) VALUES ('una vez')" }, out filas, out error)).Message);
+            Assert.Equal(0, elegi.EjecutarSQL(new object[] { "SELECT numero FROM rmt WHERE datos = 'una vez'" }, out filas, out error));
+            Assert.Empty((object[])filas);
+
+            IAppServer app = elegi;
+            g_servidor.Reiniciar();
+            int errores;
+            object owner = null;
+            Assert.Contains(INACTIVIDAD, Assert.Throws<COMException>(() => app.AS_ApplyUpdates("clientes", Servidor.Delta(11L, "Una vez"), -1, out errores, ref owner)).Message);
+            Assert.Equal(0, Servidor.Tabla(app.AS_RowRequest("clientes", 11, 0, ref owner)).Rows.Count);
         }
 
         [Fact]
@@ -64,7 +80,7 @@ namespace KSlElegiBD.Tests
             g_servidor.Reiniciar();
             object usuario;
             string error;
-            Assert.Equal(0, elegi.ProgramLogin(new object[] { "admin", "admin" }, out usuario, out error));
+            Assert.Equal(1, elegi.ProgramLogin(new object[] { "admin", "admin" }, out usuario, out error));
             Assert.NotEmpty(error);
             Assert.Equal(0, usuario);
         }

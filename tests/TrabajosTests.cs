@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Midas;
@@ -108,15 +107,9 @@ namespace KSlElegiBD.Tests
         public void Escrituras_del_provider()
         {
             IAppServer app = g_servidor.Conectar();
-            DataTable delta = new DataTable("clientes");
-            delta.Columns.Add("codigo", typeof(long));
-            delta.Columns.Add("nombre", typeof(string));
-            delta.Rows.Add(10L, "Nuevo");
-            MemoryStream ms = new MemoryStream();
-            delta.WriteXml(ms, XmlWriteMode.WriteSchema);
             int errores;
             object owner = null;
-            Assert.Equal(DBNull.Value, app.AS_ApplyUpdates("clientes", ms.ToArray(), -1, out errores, ref owner));
+            Assert.Equal(DBNull.Value, app.AS_ApplyUpdates("clientes", Servidor.Delta(10L, "Nuevo"), -1, out errores, ref owner));
             Assert.Equal(0, errores);
             Assert.Equal("Nuevo", Servidor.Tabla(app.AS_RowRequest("clientes", 10, 0, ref owner)).Rows[0]["nombre"]);
             object parametros = 10;

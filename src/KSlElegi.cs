@@ -578,12 +578,16 @@ namespace KSlElegiBD
 
         /// <summary>
         /// Saves the endpoint values so InicializaServer can rebuild the same channel later; each
-        /// call replaces com without closing the previous channel.
+        /// call aborts the previous channel before replacing com.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKSlElegiWCF>(valueA, valueB).Channel;
         }
 

@@ -539,7 +539,6 @@ namespace KSlElegiBD
             object[] princ;
             int soluprinc;
             object[] rece;
-            int solurece;
             try
             {
                 arr = (object[])pDataIN;

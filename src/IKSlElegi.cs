@@ -11,7 +11,7 @@ namespace KSlElegiBD
     [Guid("6F03AEB8-2B5C-4CA5-9DBF-E71BB4B975BB")]
     public interface IKSlElegi
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         /// <summary>
         /// Returns the server's status code; the implementation returns 0 on lost connection or
         /// timeout with the reason in p_txtError.

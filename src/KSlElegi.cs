@@ -31,8 +31,8 @@ namespace KSlElegiBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
         /// <summary>
         /// User-facing text sent back on timeouts and, in some members, on lost connections instead
         /// of the WCF message.
@@ -52,7 +52,7 @@ namespace KSlElegiBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -579,15 +579,15 @@ namespace KSlElegiBD
         /// Saves the endpoint values so InicializaServer can rebuild the same channel later; each
         /// call aborts the previous channel before replacing com.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKSlElegiWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKSlElegiWCF>(pStServidor, pStPuerto).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)

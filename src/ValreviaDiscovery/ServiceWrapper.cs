@@ -3,17 +3,17 @@ using System.ServiceModel;
 namespace ValreviaDiscovery
 {
     /// <summary>
-    /// Builds a session channel of the contract T to the application server at valueA (host) and
-    /// valueB (port), over net.tcp with no security, at the address named after the contract.
+    /// Builds a session channel of the contract T to the application server at pStServidor (host)
+    /// and pStPuerto (port), over net.tcp with no security, at the address named after the contract.
     /// </summary>
     public class ServiceWrapper<T>
     {
         ChannelFactory<T> g_factory;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/" + typeof(T).Name);
             g_factory = new ChannelFactory<T>(binding, address);
         }
 

@@ -13,7 +13,7 @@ namespace KSlElegiBD
     {
         void Set_Appserver(string pStServidor, string pStPuerto);
         /// <summary>
-        /// Returns the server's status code; the implementation returns 0 on lost connection or
+        /// Returns the server's status code; the implementation returns 1 on lost connection or
         /// timeout with the reason in p_txtError.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

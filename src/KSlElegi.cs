@@ -1,6 +1,4 @@
 using System;
-using System.Security.Cryptography;
-using System.Runtime;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using ValreviaDiscovery;

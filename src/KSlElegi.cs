@@ -126,7 +126,7 @@ namespace KSlElegiBD
             object[] arr;
              if ((Params is object[]) && (!(Params is DBNull)))
              {
-                 arr = (object[])(Params);
+                 arr = (object[])Params;
              }
              else
              {
@@ -322,9 +322,8 @@ namespace KSlElegiBD
             try
             {
                 g_data_in = p_data_in;
-                object[] arr = (object[])p_data_in;
                 object[] obj;
-                int sol = com.ProgramLogin(arr, out obj, out p_txtError);
+                int sol = com.ProgramLogin((object[])p_data_in, out obj, out p_txtError);
                 p_data_out = obj;
                 return sol;
             }
@@ -445,9 +444,8 @@ namespace KSlElegiBD
         {
             try
             {
-                object[] arr = (object[])pArrPrograma;
                 object[] obj;
-                com.BuscarPathProgramaArreglo(arr, pStParams, pStTipUsua, pStCodUsua, out obj);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out obj);
                 pDataOUT = obj;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -475,10 +473,7 @@ namespace KSlElegiBD
 
             try
             {
-                object[] arr = (object[])pDataIN;
-                int solu = com.GenerarRMT (arr);
-
-                return solu;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -502,8 +497,7 @@ namespace KSlElegiBD
         {
             try
             {
-                object[] arr = (object[])pDataIN;
-                com.AsignaEmpresa (arr);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (System.ServiceModel.FaultException ex)
@@ -534,9 +528,6 @@ namespace KSlElegiBD
         {
             object[] arr;
             int solu;
-            object[] princ;
-            int soluprinc;
-            object[] rece;
             try
             {
                 arr = (object[])pDataIN;
@@ -552,10 +543,9 @@ namespace KSlElegiBD
             {
                 #region agregarlogica conexion
                 InicializaServer();
-                princ = (object[])pDataIN;
-                soluprinc = com.EjecutarSQL(princ, out rece, out pStError);
-                pDataOUT = rece;
-                return soluprinc;
+                solu = com.EjecutarSQL((object[])pDataIN, out arr, out pStError);
+                pDataOUT = arr;
+                return solu;
                 #endregion
             }
             catch (System.TimeoutException ex)

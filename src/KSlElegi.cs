@@ -541,19 +541,15 @@ namespace KSlElegiBD
             }
             catch (System.ServiceModel.CommunicationException)
             {
-                #region agregarlogica conexion
                 InicializaServer();
                 solu = com.EjecutarSQL((object[])pDataIN, out arr, out pStError);
                 pDataOUT = arr;
                 return solu;
-                #endregion
             }
             catch (System.TimeoutException ex)
             {
-                #region agregarlogica conexion
                 InicializaServer();
                 throw new COMException(ex.GetType().FullName + Message);
-                #endregion
             }
             catch (Exception ex)
             {

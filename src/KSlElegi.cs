@@ -124,7 +124,7 @@ namespace KSlElegiBD
             }
 
             object[] arr;
-             if ((Params is object[]) && (!(Params is DBNull)))
+             if (Params is object[])
              {
                  arr = (object[])Params;
              }
